@@ -33,7 +33,7 @@ namespace MoonlightLauncher
                 Application.Run(new LauncherForm(config, false, args.Contains("--startup")));
             }
         }
-        private static void Check(bool ok, string reason) { if (!ok) throw new Exception(reason); }
+        internal static void Check(bool ok, string reason) { if (!ok) throw new Exception(reason); }
         private static void Render(Form f, string path) { f.Show(); Application.DoEvents(); using (var bitmap = new Bitmap(f.Width, f.Height)) { f.DrawToBitmap(bitmap, new Rectangle(0,0,f.Width,f.Height)); bitmap.Save(path); } f.Close(); }
         private static void Test(string output)
         {
