@@ -20,7 +20,7 @@ namespace MoonlightLauncher {
   internal ProcessStartInfo Launched { get; private set; }
   public LauncherForm(Config config, bool test, bool startup) {
    this.config = config; this.test = test; hidden = startup; L.Language = L.Normalize(config.Language);
-   FormBorderStyle = FormBorderStyle.None; TopMost = true; ShowInTaskbar = false; StartPosition = FormStartPosition.Manual; ClientSize = new Size(380, 38); BackColor = Theme.Bg; ForeColor = Theme.Text; Text = "Moonlight";
+   FormBorderStyle = FormBorderStyle.None; TopMost = true; ShowInTaskbar = false; StartPosition = FormStartPosition.Manual; ClientSize = new Size(380, 38); BackColor = Theme.Bg; ForeColor = Theme.Text;
    Controls.AddRange(new Control[] { icon, box, hint });
    foreach (Control c in new Control[] { this, icon, hint }) {
     c.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) grab = Point.Subtract(((Control)s).PointToScreen(e.Location), (Size)Location); };
@@ -30,7 +30,8 @@ namespace MoonlightLauncher {
    ContextMenuStrip = new ContextMenuStrip(); ContextMenuStrip.Items.Add("", null, (s, e) => ShowBar()); ContextMenuStrip.Items.Add("", null, (s, e) => OpenSettings(null)); ContextMenuStrip.Items.Add("", null, (s, e) => Close());
    tray.ContextMenuStrip = ContextMenuStrip; tray.DoubleClick += (s, e) => ShowBar(); tray.Visible = !test;
    box.TextChanged += (s, e) => Match(); Drops.Attach(this, OpenSettings);
-   Location = config.RememberPosition && config.HasPosition ? Clamp(new Point(config.PositionX, config.PositionY), Size, Screen.FromPoint(new Point(config.PositionX, config.PositionY)).WorkingArea) : new Point(Screen.PrimaryScreen.WorkingArea.Left + (Screen.PrimaryScreen.WorkingArea.Width - Width) / 2, Screen.PrimaryScreen.WorkingArea.Top);
+   Point saved = new Point(config.PositionX, config.PositionY); Rectangle top = Screen.PrimaryScreen.WorkingArea;
+   Location = config.RememberPosition && config.HasPosition ? Clamp(saved, Size, Screen.FromPoint(saved).WorkingArea) : new Point(top.Left + (top.Width - Width) / 2, top.Top);
    Texts();
   }
   public static Point Clamp(Point p, Size size, Rectangle area) { return new Point(Math.Max(area.Left, Math.Min(p.X, area.Right - size.Width)), Math.Max(area.Top, Math.Min(p.Y, area.Bottom - size.Height))); }
@@ -48,10 +49,9 @@ namespace MoonlightLauncher {
   }
   protected override bool ProcessCmdKey(ref Message msg, Keys keyData) { return Press(keyData) || base.ProcessCmdKey(ref msg, keyData); }
   private bool Press(Keys key) {
-   string name, tail; Commands.Split(box.Text, out name, out tail);
    if (key == Keys.Escape) HideBar();
    else if (key == Keys.Enter) Run();
-   else if (key == Keys.Tab) { if (Current != null) { box.Text = (Current.Name + " " + tail).TrimEnd(); box.SelectionStart = box.TextLength; } }
+   else if (key == Keys.Tab) { string name, tail; Commands.Split(box.Text, out name, out tail); if (Current != null) { box.Text = (Current.Name + " " + tail).TrimEnd(); box.SelectionStart = box.TextLength; } }
    else if ((key == Keys.Down || key == Keys.Up) && matches.Count > 0) { index = (index + (key == Keys.Down ? 1 : matches.Count - 1)) % matches.Count; Hint(); }
    else return false;
    return true;
