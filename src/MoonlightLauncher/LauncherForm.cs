@@ -16,7 +16,7 @@ namespace MoonlightLauncher {
   private readonly TextBox box = new TextBox { Location = new Point(40, 10), Width = 150, BorderStyle = BorderStyle.None, BackColor = Theme.Bg, ForeColor = Theme.Text };
   private readonly Label hint = new Label { Location = new Point(196, 0), Size = new Size(176, 38), TextAlign = ContentAlignment.MiddleRight, ForeColor = Theme.Accent, AutoEllipsis = true, UseMnemonic = false };
   private readonly ToolTip tip = new ToolTip(); private readonly NotifyIcon tray = new NotifyIcon { Icon = SystemIcons.Application };
-  private List<Entry> matches = new List<Entry>(); private int index; private Point? grab; private SettingsForm settings;
+  private List<Entry> matches = new List<Entry>(); private int index; private Point? grab; private SettingsForm settings; private Entry shown;
   internal ProcessStartInfo Launched { get; private set; }
   public LauncherForm(Config config, bool test, bool startup) {
    this.config = config; this.test = test; hidden = startup; L.Language = L.Normalize(config.Language);
@@ -44,7 +44,7 @@ namespace MoonlightLauncher {
   }
   private void Match() { string name, tail; Commands.Split(box.Text, out name, out tail); matches = name.Length == 0 ? new List<Entry>() : Commands.Find(config, name); index = 0; Hint(); }
   private void Hint() {
-   Entry e = Current; Image old = icon.Image; icon.Image = e == null ? SystemIcons.Application.ToBitmap() : ShellFiles.IconImage(e.Target); if (old != null) old.Dispose();
+   Entry e = Current; if (icon.Image == null || e != shown) { shown = e; Image old = icon.Image; icon.Image = e == null ? SystemIcons.Application.ToBitmap() : ShellFiles.IconImage(e.Target); if (old != null) old.Dispose(); }
    hint.Text = box.Text.Trim().Length == 0 ? L.T("コマンド / set で設定") : Commands.IsSettings(box.Text) ? L.T("Enterで設定を開く") : e == null ? L.T("未登録です。setで設定 / D&Dで登録") : (string.IsNullOrEmpty(e.DisplayName) ? e.Name : e.DisplayName) + " " + (index + 1) + "/" + matches.Count;
   }
   protected override bool ProcessCmdKey(ref Message msg, Keys keyData) { return Press(keyData) || base.ProcessCmdKey(ref msg, keyData); }

@@ -15,7 +15,7 @@ namespace MoonlightLauncher {
   public bool ExitRequested { get; private set; }
   public SettingsForm(Config config, Point location, bool test) {
    this.config = config.Copy(); this.test = test;
-   Text = "Moonlight — 設定"; Font = new Font(L.FontName, 9f); BackColor = Theme.Bg; ForeColor = Theme.Text; Size = new Size(760, 440);
+   Text = "Moonlight — 設定"; BackColor = Theme.Bg; ForeColor = Theme.Text; Size = new Size(760, 440);
    if (location == Point.Empty) StartPosition = FormStartPosition.CenterScreen; else { StartPosition = FormStartPosition.Manual; Location = LauncherForm.Clamp(location, Size, Screen.FromPoint(location).WorkingArea); }
    grid.DefaultCellStyle.BackColor = Theme.Panel; grid.DefaultCellStyle.ForeColor = Theme.Text; grid.DefaultCellStyle.SelectionBackColor = Theme.Accent; grid.DefaultCellStyle.SelectionForeColor = Theme.Bg; grid.ColumnHeadersDefaultCellStyle.BackColor = Theme.Bg; grid.ColumnHeadersDefaultCellStyle.ForeColor = Theme.Text;
    foreach (string header in new[] { "登録名", "起動先（アプリ・フォルダー・URL）", "引数", "作業フォルダー（任意）" }) grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = header });
@@ -23,7 +23,7 @@ namespace MoonlightLauncher {
    remember.Checked = this.config.RememberPosition;
    try { startup.Checked = Read() == Startup.Command(Application.ExecutablePath); } catch (Exception) { startup.Enabled = false; startup.Text = "スタートアップ設定を読み取れません"; }
    languages.Items.AddRange(new object[] { "日本語", "English", "简体中文" }); languages.SelectedIndex = Array.IndexOf(Languages, this.config.Language);
-   languages.SelectedIndexChanged += (s, e) => { L.Language = Languages[languages.SelectedIndex]; Font = new Font(L.FontName, 9f); L.Apply(this); };
+   languages.SelectedIndexChanged += (s, e) => { L.Language = Languages[languages.SelectedIndex]; Retext(); };
    Button add = Theme.Button("ファイル追加"), folder = Theme.Button("フォルダー追加"), remove = Theme.Button("選択行を削除"), save = Theme.Button("保存"), cancel = Theme.Button("キャンセル"), exit = Theme.Button("アプリケーションを終了する");
    add.Click += (s, e) => { using (var d = new OpenFileDialog { Multiselect = true, Title = L.T("起動先") }) if (d.ShowDialog(this) == DialogResult.OK) Add(d.FileNames); };
    folder.Click += (s, e) => { using (var d = new FolderBrowserDialog()) if (d.ShowDialog(this) == DialogResult.OK) Add(new[] { d.SelectedPath }); };
@@ -34,8 +34,9 @@ namespace MoonlightLauncher {
    var panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, Padding = new Padding(6) };
    panel.Controls.AddRange(new Control[] { add, folder, remove, remember, startup, new Label { Text = "表示言語", AutoSize = true }, languages, hint, save, cancel, exit });
    foreach (Control c in new Control[] { remove, languages, hint }) panel.SetFlowBreak(c, true);
-   Controls.Add(grid); Controls.Add(panel); Drops.Attach(this, Add); L.Apply(this);
+   Controls.Add(grid); Controls.Add(panel); Drops.Attach(this, Add); Retext();
   }
+  private void Retext() { Font = new Font(L.FontName, 9f); L.Apply(this); }
   internal void Add(string[] paths) { foreach (string path in paths) grid.Rows.Add(new string(Path.GetFileNameWithoutExtension(path).Where(ch => !char.IsWhiteSpace(ch) && ch != '"').ToArray()), path, "", ""); }
   private static string Cell(DataGridViewRow row, int column) { return Convert.ToString(row.Cells[column].Value); }
   internal Config Build() {
