@@ -65,9 +65,9 @@ namespace MoonlightLauncher
                 lines.Add("PASS: startup enable/disable and rollback via isolated fake registry; real startup unchanged");
 
                 // Built-in launcher safety: unregistered URL and arguments.
-                string error; Check(Commands.Resolve(saved, "https://example.com", null, out error) == null, "unregistered URL");
-                Entry entry = Commands.Resolve(saved, "notepad \"C:\\a b.txt\"", null, out error);
-                Check(entry != null && error == "\"C:\\a b.txt\"", "arguments");
+                string extra; Check(Commands.Resolve(saved, "https://example.com", null, out extra) == null, "unregistered URL");
+                Entry entry = Commands.Resolve(saved, "notepad \"C:\\a b.txt\"", null, out extra);
+                Check(entry != null && extra == "\"C:\\a b.txt\"", "arguments");
                 using (var f = new LauncherForm(Store.Defaults(), true, false)) { f.Show(); Application.DoEvents(); f.Verify(); Render(f, Path.Combine(output, "preview.png")); }
                 lines.Add("PASS: hotkey show/hide toggle, settings guard, set, completion, cycling, registered-only launch and drop targets");
                 using (var sf = new SettingsForm(saved, new Point(120,240), true)) { sf.VerifyOptions(); Render(sf, Path.Combine(output, "settings-preview.png")); }
@@ -92,15 +92,15 @@ namespace MoonlightLauncher
 
                 // Shortcut durability checks use a real .lnk and Japanese folder/name data.
                 string lnk = Path.Combine(work, "日本語 Demo App.lnk"); string shortcutMarker = Path.Combine(work, "shortcut marker.txt");
-                Type shell = Type.GetTypeFromProgID("WScript.Shell"); object link = Activator.CreateInstance(shell); object shortcut = null;
+                Type shellType = Type.GetTypeFromProgID("WScript.Shell"); object shell = Activator.CreateInstance(shellType); object shortcut = null;
                 try
                 {
-                    shortcut = link.GetType().InvokeMember("CreateShortcut", BindingFlags.InvokeMethod, null, link, new object[] { lnk });
+                    shortcut = shell.GetType().InvokeMember("CreateShortcut", BindingFlags.InvokeMethod, null, shell, new object[] { lnk });
                     var properties = new Dictionary<string, string> { { "TargetPath", Application.ExecutablePath }, { "Arguments", "--probe \"" + shortcutMarker + "\"" }, { "WorkingDirectory", work }, { "IconLocation", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "shell32.dll") + ",3" } };
                     foreach (var property in properties) shortcut.GetType().InvokeMember(property.Key, BindingFlags.SetProperty, null, shortcut, new object[] { property.Value });
                     shortcut.GetType().InvokeMember("Save", BindingFlags.InvokeMethod, null, shortcut, null);
                 }
-                finally { if (shortcut != null) Marshal.FinalReleaseComObject(shortcut); Marshal.FinalReleaseComObject(link); }
+                finally { if (shortcut != null) Marshal.FinalReleaseComObject(shortcut); Marshal.FinalReleaseComObject(shell); }
                 Config shortcutCfg = new Config(); shortcutCfg.Entries.Add(new Entry("demo", lnk));
                 Check(Commands.Find(shortcutCfg, "日本語 Demo App").Count == 1 && Commands.Find(shortcutCfg, "demo-app").Count == 1, "original shortcut name search");
                 // A bounded recovery search can locate a relocated shortcut by original set/drop filename.
